@@ -18,6 +18,8 @@ namespace LarderDesk.Core
         // Ids are handed out from these counters, which are saved, so a deleted id never returns.
         private int _nextIngredientId = 1;
         private int _nextRecipeId = 1;
+        // Files that were there but did not read; CreateFreshState renames them.
+        private readonly List<string> _unreadable = new List<string>();
 
         public List<Ingredient> Ingredients { get; private set; } = new List<Ingredient>();
         public List<Recipe> Recipes { get; private set; } = new List<Recipe>();
@@ -27,7 +29,13 @@ namespace LarderDesk.Core
         /// Null after a save that worked; else names the file that failed and why.
         /// </summary>
         public string LastSaveError { get; private set; }
+        /// <summary>
+        /// True when a data file could not be read; StartupMessage then names each such file.
+        /// </summary>
         public bool RequiresFreshStart { get; private set; }
+        /// <summary>
+        /// Null when loading went well; else what went wrong, for the window to show.
+        /// </summary>
         public string StartupMessage { get; private set; }
 
         public Store() : this(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LarderDesk")) { }
@@ -84,12 +92,7 @@ namespace LarderDesk.Core
 
         public void AddRecipe(string title, string notes, string ingredientList)
         {
-            Recipe recipe = new Recipe();
-            recipe.Id = _nextRecipeId++;
-            recipe.Title = title;
-            recipe.Notes = notes;
-            recipe.IngredientIds = ParseIngredientList(ingredientList);
-            Recipes.Add(recipe);
+            AddRecipeUnsaved(title, notes, ingredientList);
             Save();
         }
 
@@ -192,13 +195,46 @@ namespace LarderDesk.Core
             }
         }
 
+        /// <summary>
+        /// Renames each unreadable file with a .corrupt suffix, then starts over from the sample
+        /// data and saves it. False, with LastSaveError set, when any of that fails.
+        /// </summary>
         public bool CreateFreshState()
         {
-            return false;
+            while (_unreadable.Count > 0)
+            {
+                string path = Path.Combine(_folder, _unreadable[0]);
+                try
+                {
+                    File.Move(path, path + ".corrupt", true);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    LastSaveError = "Could not rename " + _unreadable[0] + ": " + ex.Message;
+                    return false;
+                }
+                _unreadable.RemoveAt(0);
+            }
+            LoadSample();
+            Save();
+            if (LastSaveError != null)
+            {
+                return false;
+            }
+            RequiresFreshStart = false;
+            return true;
         }
 
         private void Load()
         {
+            if (!File.Exists(Path.Combine(_folder, IngredientsFile)) && !File.Exists(Path.Combine(_folder, PantryFile)) && !File.Exists(Path.Combine(_folder, RecipesFile)))
+            {
+                // First start: the sample data, saved, so the first window is not empty.
+                LoadSample();
+                Save();
+                StartupMessage = LastSaveError;
+                return;
+            }
             StoredList<Ingredient> ingredients = Read<StoredList<Ingredient>>(IngredientsFile);
             if (ingredients != null)
             {
@@ -212,8 +248,43 @@ namespace LarderDesk.Core
                 Recipes = recipes.Items;
                 _nextRecipeId = recipes.NextId;
             }
+            // Where the catalog did not read, the shelf and the dishes still hold its ids: new
+            // ingredients take ids above them.
+            for (int i = 0; i < PantryIds.Count; i++)
+            {
+                _nextIngredientId = Math.Max(_nextIngredientId, PantryIds[i] + 1);
+            }
+            for (int i = 0; i < Recipes.Count; i++)
+            {
+                for (int j = 0; j < Recipes[i].IngredientIds.Count; j++)
+                {
+                    _nextIngredientId = Math.Max(_nextIngredientId, Recipes[i].IngredientIds[j] + 1);
+                }
+            }
+            RequiresFreshStart = _unreadable.Count > 0;
         }
 
+        private void LoadSample()
+        {
+            Ingredients = new List<Ingredient>();
+            PantryIds = new List<int>();
+            Recipes = new List<Recipe>();
+            _nextIngredientId = 1;
+            _nextRecipeId = 1;
+            string[] stocked = { "Flour", "Eggs", "Milk", "Butter" };
+            for (int i = 0; i < stocked.Length; i++)
+            {
+                AddToPantry(FindOrAddIngredient(stocked[i]));
+            }
+            AddRecipeUnsaved("Pancakes", "Rest the batter for half an hour.", "Flour, Eggs, Milk, Butter");
+            AddRecipeUnsaved("Tomato omelette", string.Empty, "Eggs, Tomatoes, Butter");
+            AddRecipeUnsaved("Shortbread", "Chill before baking.", "Flour, Butter, Sugar");
+        }
+
+        /// <summary>
+        /// Null for a missing file, and for one that does not read, which is then noted as
+        /// unreadable with the reason in StartupMessage.
+        /// </summary>
         private T Read<T>(string name) where T : class
         {
             string path = Path.Combine(_folder, name);
@@ -221,7 +292,32 @@ namespace LarderDesk.Core
             {
                 return null;
             }
-            return JsonSerializer.Deserialize<T>(File.ReadAllText(path));
+            T value = null;
+            string reason = "it holds no data.";
+            try
+            {
+                value = JsonSerializer.Deserialize<T>(File.ReadAllText(path));
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is JsonException)
+            {
+                reason = ex.Message;
+            }
+            if (value == null)
+            {
+                _unreadable.Add(name);
+                StartupMessage = (StartupMessage == null ? string.Empty : StartupMessage + Environment.NewLine) + "Could not read " + name + ": " + reason;
+            }
+            return value;
+        }
+
+        private void AddRecipeUnsaved(string title, string notes, string ingredientList)
+        {
+            Recipe recipe = new Recipe();
+            recipe.Id = _nextRecipeId++;
+            recipe.Title = title;
+            recipe.Notes = notes;
+            recipe.IngredientIds = ParseIngredientList(ingredientList);
+            Recipes.Add(recipe);
         }
 
         private Ingredient FindIngredient(int id)

@@ -176,5 +176,70 @@ namespace LarderDesk.Tests
             store.Save();
             Assert.Null(store.LastSaveError);
         }
+
+        [Fact]
+        public void FirstStartSavesSampleDishesThatReloadWithoutMessage()
+        {
+            Store first = Reopen();
+            Assert.True(string.IsNullOrEmpty(first.StartupMessage));
+            Assert.Contains(first.MatchRecipes(null, false), m => m.CanMake);
+            Assert.Contains(first.MatchRecipes(null, false), m => !m.CanMake);
+
+            Store reloaded = Reopen();
+            Assert.False(reloaded.RequiresFreshStart);
+            Assert.True(string.IsNullOrEmpty(reloaded.StartupMessage));
+            Assert.Equal(first.Recipes.Count, reloaded.Recipes.Count);
+            Assert.Equal(first.PantryIds, reloaded.PantryIds);
+        }
+
+        [Fact]
+        public void UnreadableRecipesAskForAFreshStartThatSetsThemAside()
+        {
+            Reopen();
+            string recipes = Path.Combine(_folder, "recipes.json");
+            File.WriteAllText(recipes, "not json {");
+            File.WriteAllText(recipes + ".corrupt", "older");
+
+            Store store = Reopen();
+            Assert.True(store.RequiresFreshStart);
+            Assert.Contains("recipes.json", store.StartupMessage);
+            Assert.NotEmpty(store.Ingredients);
+            Assert.Empty(store.Recipes);
+
+            Assert.True(store.CreateFreshState());
+            Assert.False(store.RequiresFreshStart);
+            Assert.Equal("not json {", File.ReadAllText(recipes + ".corrupt"));
+            Store reloaded = Reopen();
+            Assert.False(reloaded.RequiresFreshStart);
+            Assert.True(string.IsNullOrEmpty(reloaded.StartupMessage));
+            Assert.NotEmpty(reloaded.Recipes);
+        }
+
+        [Fact]
+        public void NewIngredientsSkipIdsThatDishesHoldWhenTheCatalogIsUnreadable()
+        {
+            Reopen();
+            File.WriteAllText(Path.Combine(_folder, "ingredients.json"), "null");
+
+            Store store = Reopen();
+            Assert.True(store.RequiresFreshStart);
+            Assert.Contains("ingredients.json", store.StartupMessage);
+            int id = store.FindOrAddIngredient("Saffron");
+            Assert.DoesNotContain(id, store.PantryIds);
+            Assert.DoesNotContain(store.Recipes, r => r.IngredientIds.Contains(id));
+        }
+
+        [Fact]
+        public void FolderThatCannotBeMadeGivesAWarningWithoutFreshStart()
+        {
+            Directory.CreateDirectory(_folder);
+            string blocker = Path.Combine(_folder, "blocker");
+            File.WriteAllText(blocker, string.Empty);
+
+            Store store = new Store(Path.Combine(blocker, "data"));
+            Assert.False(store.RequiresFreshStart);
+            Assert.False(string.IsNullOrEmpty(store.StartupMessage));
+            Assert.NotEmpty(store.Recipes);
+        }
     }
 }
