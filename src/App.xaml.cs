@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace LarderDesk
 {
-    public partial class App : System.Windows.Application
+    public partial class App : Application
     {
         /// <summary>
         /// Initial ownership is granted only when createdNew is true, so that flag decides whether

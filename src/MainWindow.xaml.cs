@@ -9,7 +9,7 @@ using LarderDesk.Core;
 
 namespace LarderDesk
 {
-    public partial class MainWindow : System.Windows.Window
+    public partial class MainWindow : Window
     {
         private readonly Store _store;
         /// <summary>
@@ -36,7 +36,7 @@ namespace LarderDesk
         private void ShowPantry_Click(object sender, RoutedEventArgs e) { _page = "pantry"; SearchBox.Text = string.Empty; Refresh(); }
         private void ShowIngredients_Click(object sender, RoutedEventArgs e) { _page = "ingredients"; SearchBox.Text = string.Empty; Refresh(); }
         private void FilterChanged(object sender, RoutedEventArgs e) { Refresh(); }
-        private void SearchBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) { Refresh(); }
+        private void SearchBox_TextChanged(object sender, TextChangedEventArgs e) { Refresh(); }
 
         private void Add_Click(object sender, RoutedEventArgs e)
         {

@@ -1,9 +1,8 @@
 using System.Windows;
-using System.Windows.Controls;
 
 namespace LarderDesk
 {
-    public partial class PromptWindow : System.Windows.Window
+    public partial class PromptWindow : Window
     {
         /// <summary>
         /// Filled from the boxes at construction and again only on OK, so after Cancel they still
