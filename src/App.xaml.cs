@@ -14,8 +14,7 @@ namespace LarderDesk
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            bool createdNew;
-            _singleInstanceMutex = new Mutex(true, "Local\\LarderDesk.SingleInstance", out createdNew);
+            _singleInstanceMutex = new Mutex(true, "Local\\LarderDesk.SingleInstance", out bool createdNew);
             _ownsMutex = createdNew;
             if (!createdNew)
             {

@@ -82,7 +82,7 @@ namespace LarderDesk
                 {
                     // Each comma piece is tried on its own; "salt,,pepper" gives three pieces. One
                     // positive id is enough to save once after the loop.
-                    string[] names = (dlg.Value1 ?? string.Empty).Split(new char[] { ',' });
+                    string[] names = (dlg.Value1 ?? string.Empty).Split(',');
                     bool added = false;
                     for (int i = 0; i < names.Length; i++)
                     {
