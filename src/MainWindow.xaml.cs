@@ -60,16 +60,16 @@ namespace LarderDesk
                 dlg.Owner = this;
                 if (dlg.ShowDialog() == true)
                 {
-                    int existingId = _store.FindOrAddIngredient(dlg.Value1);
+                    int ingredientId = _store.FindOrAddIngredient(dlg.Value1);
                     // This dialog has no RequireValue1, so an unusable name is caught here: an id
                     // of 0 means nothing was found or added, and the return skips saving and
                     // Refresh.
-                    if (existingId == 0)
+                    if (ingredientId == 0)
                     {
                         ShowEntryRequired("Enter an ingredient name before putting it on the shelf.");
                         return;
                     }
-                    _store.AddToPantry(existingId);
+                    _store.AddToPantry(ingredientId);
                     _store.Save();
                     ShowSaveFailureIfNeeded();
                 }
