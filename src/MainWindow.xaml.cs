@@ -333,12 +333,12 @@ namespace LarderDesk
         }
     }
 
-    // Plain data row for the list
+    /// <summary>
+    /// Plain data row for the list. No change notifications; Refresh builds new rows rather than
+    /// editing these in place.
+    /// </summary>
     public class RowItem
     {
-        /// <summary>
-        /// No change notifications; Refresh builds new rows rather than editing these in place.
-        /// </summary>
         public int Id { get; set; }
         public string Title { get; set; }
         public string Detail { get; set; }
